@@ -53,9 +53,8 @@ namespace Q3BSPContentPipelineExtension
 
 				// Remove Comments
 				int comment = -1;
-                // Cuts at the last "//" on the line, so a line holding two such markers keeps the
-                // text between them.
-                if ((comment = line.LastIndexOf("//")) > -1) line = line.Substring(0, comment);
+                // Cuts at the first "//" on the line, since everything from there on is a comment.
+                if ((comment = line.IndexOf("//")) > -1) line = line.Substring(0, comment);
 
 				// Trim Line
 				line = line.Trim();

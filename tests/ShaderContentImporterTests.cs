@@ -10,7 +10,7 @@ using Xunit;
 
 public class ShaderContentImporterTests
 {
-    public const string Sample = @"// walls
+    public const string Sample = @"// textures/old // replaced below
 textures/base/wall
 {
 	qer_editorimage textures/base/wall.tga
