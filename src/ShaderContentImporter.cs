@@ -27,10 +27,10 @@ namespace Q3BSPContentPipelineExtension
 			Dictionary<String, Q3BSPMaterial> shaders = new Dictionary<String, Q3BSPMaterial>();
 
 			// Start File Reader
-			StreamReader reader = new StreamReader(filename);
+			using StreamReader reader = new StreamReader(filename);
 
 			// Start Stream Writer
-            StreamWriter sw = new StreamWriter(filename.Substring(0, filename.LastIndexOf('.')) + ".compiled.txt");
+            using StreamWriter sw = new StreamWriter(filename.Substring(0, filename.LastIndexOf('.')) + ".compiled.txt");
 
 			// Shader Name
 			String shaderName = "";
@@ -128,7 +128,7 @@ namespace Q3BSPContentPipelineExtension
 						// one section per material in file order. A compile error stops the whole
 						// import.
 						currentshader.ShaderCode =
-							Effect.CompileEffectFromSource(GenerateEffectFromShader(ref currentshader, ref sw), null, null, CompilerOptions.None, Microsoft.Xna.Framework.TargetPlatform.Windows)
+							Effect.CompileEffectFromSource(GenerateEffectFromShader(ref currentshader, sw), null, null, CompilerOptions.None, Microsoft.Xna.Framework.TargetPlatform.Windows)
 							.GetEffectCode();
 
 						// A duplicate material name makes Dictionary.Add throw.
@@ -188,8 +188,8 @@ namespace Q3BSPContentPipelineExtension
 				}
 			}
 
-            // Disposing flushes and closes the readable copy. The input reader is never closed
-            // here, and an exception skips this line.
+            // Disposing flushes and closes the readable copy. Both files are also closed when an
+            // exception leaves early.
             sw.Dispose();
 
 			return shaders;
@@ -200,7 +200,7 @@ namespace Q3BSPContentPipelineExtension
 		/// </summary>
 		/// <param name="shader">Shader to Generate Effect From.</param>
 		/// <returns>HLSL Effect Source of the shader</returns>
-		private String GenerateEffectFromShader(ref Q3BSPMaterial shader, ref StreamWriter sw)
+		private String GenerateEffectFromShader(ref Q3BSPMaterial shader, StreamWriter sw)
 		{
 			// One builder is reused for every section and is cleared after each is copied out.
 			StringBuilder ts = new StringBuilder();
@@ -301,15 +301,15 @@ namespace Q3BSPContentPipelineExtension
             // Assign Textcoords
             if (shader.IsSky)
             {
-                // A sky height of 512 gives 2.0. The float is written with the current culture's
-                // formatting, so a comma decimal separator would break the HLSL.
+                // A sky height of 512 gives 2.0. The floats are written with the invariant culture,
+                // since HLSL needs a decimal point.
                 float height = shader.SkyHeight / 256.0f;
                 float radius = 0.707f;
 
 				// The y and z components are swapped, since the direction's z carries the height
 				// that is scaled on the next line.
 				ts.AppendLine("	float3 S = normalize(float3(input.position.x, input.position.z, input.position.y));");
-				ts.AppendLine("	S.z = " + height + " * (S.z + " + radius + ");");
+				ts.AppendLine("	S.z = " + height.ToString(System.Globalization.CultureInfo.InvariantCulture) + " * (S.z + " + radius.ToString(System.Globalization.CultureInfo.InvariantCulture) + ");");
 				ts.AppendLine("	S = normalize(S);");
 				ts.AppendLine();
 
@@ -413,8 +413,8 @@ namespace Q3BSPContentPipelineExtension
 				split = line.Split(' ');
 
 				// Expects exactly one space between fields, for example "scale 2 2". Parsing
-				// follows the current culture.
-				currentstage.Scale = new Microsoft.Xna.Framework.Vector2(float.Parse(split[1]), float.Parse(split[2]));
+				// follows the invariant culture, as scripts use a decimal point.
+				currentstage.Scale = new Microsoft.Xna.Framework.Vector2(float.Parse(split[1], System.Globalization.CultureInfo.InvariantCulture), float.Parse(split[2], System.Globalization.CultureInfo.InvariantCulture));
 			}
 			// 'Scroll' - Not Supported
 			else if (line.Length > 5 && line.Substring(0, 6) == "scroll")
@@ -430,7 +430,7 @@ namespace Q3BSPContentPipelineExtension
 				split = line.Split(' ');
 
 				// Script angles are in degrees and the stage stores radians.
-				currentstage.Rotation = Microsoft.Xna.Framework.MathHelper.ToRadians(float.Parse(split[1]));
+				currentstage.Rotation = Microsoft.Xna.Framework.MathHelper.ToRadians(float.Parse(split[1], System.Globalization.CultureInfo.InvariantCulture));
 			}
 		}
 

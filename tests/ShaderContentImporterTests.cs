@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using Microsoft.Xna.Framework;
@@ -21,7 +22,7 @@ textures/base/wall
 	}
 	{
 		map textures/x.tga // the wall
-		tcMod scale 2 3
+		tcMod scale 2.5 3
 		tcMod rotate 90
 		tcMod scroll 0.5 0
 	}
@@ -60,7 +61,7 @@ textures/skies/space
         Assert.Equal(new Vector2(1, 1), wall.stages[0].Scale);
         Assert.Equal("textures/x", wall.stages[1].TextureFilename);
         Assert.False(wall.stages[1].IsLightmapStage);
-        Assert.Equal(new Vector2(2, 3), wall.stages[1].Scale);
+        Assert.Equal(new Vector2(2.5f, 3), wall.stages[1].Scale);
         Assert.Equal(Math.PI / 2, wall.stages[1].Rotation, 5);
 
         Q3BSPMaterial sky = shaders["textures/skies/space"];
@@ -82,6 +83,23 @@ textures/skies/space
         int skyAt = compiled.IndexOf("Shader: textures/skies/space");
         Assert.True(wallAt == 0 && skyAt > wallAt, compiled);
         Assert.Contains("sampler stage1Sampler = sampler_state", compiled.Substring(wallAt, skyAt));
+    }
+
+    [Fact]
+    public void ImportsDecimalPointsUnderACommaCulture()
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            Dictionary<string, Q3BSPMaterial> shaders = Import(Sample, out _);
+            Assert.Equal(new Vector2(2.5f, 3), shaders["textures/base/wall"].stages[1].Scale);
+            Assert.Contains("S.z = 0.5 * (S.z + 0.707);", Encoding.UTF8.GetString(shaders["textures/skies/space"].ShaderCode));
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     [Theory]
