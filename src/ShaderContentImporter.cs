@@ -209,10 +209,10 @@ namespace Q3BSPContentPipelineExtension
 
             int stagenum = 0;
 
-			int currenttext = 0;
+			int currenttexcoord = 0;
             // Each string holds one effect section. They are concatenated in declaration order so
             // every name is declared before it is used.
-            String externs = "", samply = "", stage_input = "", vsi = "", vso = "", vsp = "", psp = "", t = "";
+            String externs = "", samplers = "", stage_input = "", vsi = "", vso = "", vsp = "", psp = "", technique = "";
 
 			// Generic Externs
 			ts.AppendLine("// Generic Externs");
@@ -242,7 +242,7 @@ namespace Q3BSPContentPipelineExtension
 				ts.AppendLine("	AddressU = Wrap;");
 				ts.AppendLine("	AddressV = Wrap;");
 				ts.AppendLine("};");
-				samply += ts.ToString();
+				samplers += ts.ToString();
 				ts.Remove(0, ts.ToString().Length);
 
 				// Input Structures
@@ -250,13 +250,13 @@ namespace Q3BSPContentPipelineExtension
 				ts.AppendLine("{");
 				// Each stage gets its own interpolator, TEXCOORD0, TEXCOORD1 and so on, so the
 				// stage count is bounded by the interpolators that vs_1_1 and ps_1_1 provide.
-				ts.AppendLine("	float2 uv : TEXCOORD" + currenttext + ";");
+				ts.AppendLine("	float2 uv : TEXCOORD" + currenttexcoord + ";");
 				ts.AppendLine("};");
 				stage_input += ts.ToString();
 				ts.Remove(0, ts.ToString().Length);
 
 				// Iterate Texcoord index
-				currenttext++;
+				currenttexcoord++;
 				stagenum++;
 			}
 
@@ -377,20 +377,20 @@ namespace Q3BSPContentPipelineExtension
 			ts.AppendLine("		PixelShader = compile ps_1_1 PixelShaderProgram();");
 			ts.AppendLine("	}");
 			ts.AppendLine("}");
-			t = ts.ToString();
+			technique = ts.ToString();
 			ts.Remove(0, ts.ToString().Length);
 
 			sw.Write(externs); sw.WriteLine();
-			sw.Write(samply); sw.WriteLine();
+			sw.Write(samplers); sw.WriteLine();
 			sw.Write(stage_input); sw.WriteLine();
 			sw.Write(vsi); sw.WriteLine();
 			sw.Write(vso); sw.WriteLine();
 			sw.Write(vsp); sw.WriteLine();
 			sw.Write(psp); sw.WriteLine();
-			sw.Write(t); sw.WriteLine();
+			sw.Write(technique); sw.WriteLine();
 			sw.Flush();
 
-			return externs + samply + stage_input + vsi + vso + vsp + psp + t;
+			return externs + samplers + stage_input + vsi + vso + vsp + psp + technique;
 		}
 
 		/// <summary>
