@@ -419,8 +419,6 @@ namespace Q3BSPContentPipelineExtension
 			// 'Scroll' - Not Supported
 			else if (line.Length > 5 && line.Substring(0, 6) == "scroll")
 			{
-				split = line.Split(' ');
-
 				// The numeric arguments are ignored, so every scroll stores (1, 1).
 				currentstage.Scroll = new Microsoft.Xna.Framework.Vector2(1.0f, 1.0f);
 			}
